@@ -35,7 +35,7 @@ namespace SetAutoCADLib.MenuManager.Convert
                 return;
 
             var myMenu = menus.Add(menu.Name);
-            // Every item, including those nested in submenus, is inserted at this one index.
+            // Items are inserted from this index on, one after another, so they keep the XML's order.
             AddMenuItem(menu.Items, myMenu, myMenu.Count);
             DisplayMenu(myMenu, app);
         }
@@ -73,13 +73,13 @@ namespace SetAutoCADLib.MenuManager.Convert
                 // Leaf or submenu is decided by child count, not by element name, so an empty Menu
                 // element becomes a plain item.
                 if (m.Items.Count() == 0)
-                    myMenu.AddMenuItem(totolMenuCount, m.Name, m.Command + " ");
+                    myMenu.AddMenuItem(totolMenuCount++, m.Name, m.Command + " ");
                 else
                 {
-                    AcadPopupMenu submenu = myMenu.AddSubMenu(totolMenuCount, m.Name);
+                    AcadPopupMenu submenu = myMenu.AddSubMenu(totolMenuCount++, m.Name);
 
-                    // Submenu items reuse the parent's index rather than the submenu's own count.
-                    AddMenuItem(m.Items, submenu, totolMenuCount);
+                    // Submenu items start at the submenu's own count.
+                    AddMenuItem(m.Items, submenu, submenu.Count);
                 }
             }
         }
