@@ -117,13 +117,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
 
-        private static readonly List<ContextMenuExtension> defaultMenus = [];
+        /// <summary>
+        /// 没有宿主界面显示右键菜单，替身中不做任何事
+        /// </summary>
+        public static void AddDefaultContextMenuExtension(ContextMenuExtension extension)
+        {
+        }
 
-        private static readonly List<(RXClass, ContextMenuExtension)> objectMenus = [];
-
-        public static void AddDefaultContextMenuExtension(ContextMenuExtension extension) => defaultMenus.Add(extension);
-
-        public static void AddObjectContextMenuExtension(RXClass rxClass, ContextMenuExtension extension) => objectMenus.Add((rxClass, extension));
+        public static void AddObjectContextMenuExtension(RXClass rxClass, ContextMenuExtension extension)
+        {
+        }
     }
 }
 
