@@ -68,9 +68,43 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// 执行一条命令，参数依次为 @p0、@p1……
+        /// 执行一条命令
         /// </summary>
-        internal int Execute(string sql, IEnumerable<object> values)
+        internal int Execute(string sql, IEnumerable<object> values) => Run(sql, values, command => command.ExecuteNonQuery());
+
+        /// <summary>
+        /// 读出整张表
+        /// </summary>
+        internal List<T> Read<T>() where T : new()
+        {
+            var info = EntityInfo.Get(typeof(T));
+            return Run($"SELECT {string.Join(",", info.Columns.Select(c => Quote(c.Name)))} FROM {Quote(info.TableName)}", [], command =>
+            {
+                using var reader = command.ExecuteReader();
+                var list = new List<T>();
+                while (reader.Read())
+                {
+                    var item = new T();
+                    for (int i = 0; i < info.Columns.Length; i++)
+                    {
+                        if (!reader.IsDBNull(i))
+                        {
+                            info.Columns[i].SetValue(item, FromDb(reader.GetValue(i), info.Columns[i].PropertyType));
+                        }
+                    }
+                    list.Add(item);
+                }
+                return list;
+            });
+        }
+
+        internal bool Exists(EntityInfo info, object key) =>
+            Run($"SELECT COUNT(*) FROM {Quote(info.TableName)} WHERE {Quote(info.PrimaryKey.Name)} = @p0", [key], command => (long)command.ExecuteScalar() > 0);
+
+        /// <summary>
+        /// 开一次连接运行一条语句，参数依次为 @p0、@p1……
+        /// </summary>
+        private TResult Run<TResult>(string sql, IEnumerable<object> values, Func<SqliteCommand, TResult> run)
         {
             using var connection = new SqliteConnection(config.ConnectionString);
             connection.Open();
@@ -81,44 +115,7 @@ namespace SqlSugar
             {
                 command.Parameters.AddWithValue($"@p{i++}", ToDb(value));
             }
-            return command.ExecuteNonQuery();
-        }
-
-        /// <summary>
-        /// 读出整张表
-        /// </summary>
-        internal List<T> Read<T>() where T : new()
-        {
-            var info = EntityInfo.Get(typeof(T));
-            using var connection = new SqliteConnection(config.ConnectionString);
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = $"SELECT {string.Join(",", info.Columns.Select(c => Quote(c.Name)))} FROM {Quote(info.TableName)}";
-            using var reader = command.ExecuteReader();
-            var list = new List<T>();
-            while (reader.Read())
-            {
-                var item = new T();
-                for (int i = 0; i < info.Columns.Length; i++)
-                {
-                    if (!reader.IsDBNull(i))
-                    {
-                        info.Columns[i].SetValue(item, FromDb(reader.GetValue(i), info.Columns[i].PropertyType));
-                    }
-                }
-                list.Add(item);
-            }
-            return list;
-        }
-
-        internal bool Exists(EntityInfo info, object key)
-        {
-            using var connection = new SqliteConnection(config.ConnectionString);
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = $"SELECT COUNT(*) FROM {Quote(info.TableName)} WHERE {Quote(info.PrimaryKey.Name)} = @p0";
-            command.Parameters.AddWithValue("@p0", ToDb(key));
-            return (long)command.ExecuteScalar() > 0;
+            return run(command);
         }
 
         internal static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
