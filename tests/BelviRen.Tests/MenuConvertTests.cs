@@ -22,6 +22,7 @@ namespace BelviRen.Tests
 
         private const string MenuXml = """
             <Menu Name="{0}">
+              <!-- 注释不是菜单项 -->
               <MenuItem Name="面板" Command="ShowMainView" />
               <Menu Name="上传">
                 <MenuItem Name="上传选中" Command="UploadSelect" />
@@ -36,7 +37,9 @@ namespace BelviRen.Tests
         {
             var path = Xml(string.Format(MenuXml, "云排样") + """
                 <Tab Name="云排样页" isactive="True">
+                  <!-- 注释不是面板 -->
                   <Panel Name="图纸">
+                    <!-- 注释不是按钮 -->
                     <Button Name="面板" Command="ShowMainView" />
                   </Panel>
                 </Tab>

@@ -112,14 +112,15 @@ namespace SetAutoCADLib.MenuManager.Convert
         }
 
         /// <summary>
-        /// Every child node becomes an item. Attributes are matched case-insensitively to MenuItem
-        /// properties and assigned as strings; unmatched attributes are ignored.
+        /// Every child element becomes an item; comments and text are skipped. Attributes are
+        /// matched case-insensitively to MenuItem properties and assigned as strings; unmatched
+        /// attributes are ignored.
         /// </summary>
         private static List<Model.MenuItem> RecursionGetMenuItems(XmlNodeList childNodes)
         {
             var type = typeof(Model.MenuItem);
             var items = new List<Model.MenuItem>();
-            foreach (XmlNode item in childNodes)
+            foreach (XmlNode item in childNodes.OfType<XmlElement>())
             {
                 var menuItem = new Model.MenuItem();
                 foreach (XmlAttribute attr in item.Attributes)

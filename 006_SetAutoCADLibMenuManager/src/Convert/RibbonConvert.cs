@@ -43,9 +43,9 @@ namespace SetAutoCADLib.MenuManager.Convert
         private static IEnumerable<Panel> GetPanels(XmlNodeList childNodes)
         {
             var panels = new List<Panel>();
-            // Every child of a Tab is read as a panel, and every child of a panel as a button,
-            // whatever the element name.
-            foreach (XmlNode panelNode in childNodes)
+            // Every child element of a Tab is read as a panel, and every child element of a panel
+            // as a button, whatever the element name; comments and text are skipped.
+            foreach (XmlNode panelNode in childNodes.OfType<XmlElement>())
             {
                 var panel = new Panel();
                 SetAttrByProperty(panel, panelNode.Attributes);
@@ -58,7 +58,7 @@ namespace SetAutoCADLib.MenuManager.Convert
         private static IEnumerable<Button> GetButtons(XmlNodeList childNodes)
         {
             var buttons = new List<Button>();
-            foreach (XmlNode button in childNodes)
+            foreach (XmlNode button in childNodes.OfType<XmlElement>())
             {
                 var localButton = new Button();
                 SetAttrByProperty(localButton, button.Attributes);

@@ -49,6 +49,7 @@ namespace SetAutoCADLib.MenuManager.Convert
         {
             RibbonTab localTab = new RibbonTab();
             localTab.Title = tab.Name;
+            localTab.Name = tab.Name;
             localTab.Id = tab.Id;
 
             foreach (var panel in tab.Panels)
@@ -117,7 +118,7 @@ namespace SetAutoCADLib.MenuManager.Convert
         {
             try
             {
-               System.Windows.Application.GetResourceStream(uri);
+               System.Windows.Application.GetResourceStream(uri)?.Stream.Dispose();
             }
             catch (IOException)
             {
