@@ -203,7 +203,8 @@ namespace BelviRen.CadService
                 // The selected entities are written to a separate drawing with base point at the
                 // origin before the in-drawing block is built, so the saved file holds the
                 // original entities rather than the exploded copies.
-                doc.Database.Wblock(objectIds, new Point3d()).SaveAs(filePath, DwgVersion.Newest);
+                using var selectionDb = doc.Database.Wblock(objectIds, new Point3d());
+                selectionDb.SaveAs(filePath, DwgVersion.Newest);
                 // The block is created only to produce the thumbnail through the callback; it
                 // stays in the current drawing's block table after this method returns.
                 var blockId = CreateBlock(objectIds);
@@ -220,11 +221,15 @@ namespace BelviRen.CadService
             using (doc.LockDocument())
             {
                 var objectIds = GetDocumentEntityIds(doc);
-                doc.Database.Wblock(objectIds, new Point3d()).SaveAs(filePath, DwgVersion.Newest);
+                using var documentDb = doc.Database.Wblock(objectIds, new Point3d());
+                documentDb.SaveAs(filePath, DwgVersion.Newest);
                 var blockId = CreateBlock(objectIds);
                 CreatePicture(blockId);
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public void CreatePicture(ObjectId blockId, string picturePath)
         {
@@ -242,6 +247,8 @@ namespace BelviRen.CadService
                             IntPtr.Zero,
                           System.Windows.Int32Rect.Empty,
                             System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // The bitmap source holds its own copy, so the GDI bitmap is released here.
+            DeleteObject(hBmp);
 
             //保存为png
             var pngBitmapEncoder = new PngBitmapEncoder();
@@ -364,6 +371,7 @@ namespace BelviRen.CadService
                                 // database-resident and are not added to any transaction here.
                                 var entity1 = item.Clone() as Entity;
                                 recBlk.AppendEntity(entity1);
+                                item.Dispose();
                             }
                         }
                         else
@@ -402,6 +410,7 @@ namespace BelviRen.CadService
                 if (refblock1 != null)
                 {
                     entities.AddRange(GetBlockEntity(refblock1));
+                    refblock1.Dispose();
                 }
                 else
                 {

@@ -48,14 +48,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
     }
 
-    public class DBObjectCollection : List<DBObject>
+    public class DBObjectCollection : List<DBObject>, IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>
-    /// 数据库对象
+    /// 数据库对象，释放时替身中无非托管内存可放
     /// </summary>
-    public class DBObject
+    public class DBObject : IDisposable
     {
         internal Database database;
         internal DBObject owner;
@@ -85,6 +88,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public void UpgradeOpen()
+        {
+        }
+
+        public void Dispose()
         {
         }
 
@@ -323,9 +330,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>
-    /// 图形数据库，含块表与模型空间
+    /// 图形数据库，含块表与模型空间；释放时替身中无事可做
     /// </summary>
-    public class Database
+    public class Database : IDisposable
     {
         private readonly BlockTable blockTable = new();
 
@@ -336,6 +343,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public ObjectId BlockTableId => new(blockTable);
+
+        public void Dispose()
+        {
+        }
 
         public ObjectId CurrentSpaceId { get; }
 

@@ -59,7 +59,10 @@ namespace BelviRen.Ui.Services
         {
             var guid = Guid.NewGuid().ToString();
             var path = NewFilePath(guid, "新建图纸");
-            new Database(true, true).SaveAs(path, DwgVersion.Newest);
+            using (Database database = new(true, true))
+            {
+                database.SaveAs(path, DwgVersion.Newest);
+            }
             var res = dbDrawingService.UpdateOrInsertDrawing(new DbDrawing
             {
                 Id = guid,
