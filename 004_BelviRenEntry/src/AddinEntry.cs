@@ -195,9 +195,9 @@ public class AddinEntry
         var sAngle = 72.5 * (Math.PI / 180);
         var eAngle = 287.5 * (Math.PI / 180);
         //创建弧线 角度自己调
-        Arc arc = new(startPoint, arcr, sAngle, eAngle);
+        using Arc arc = new(startPoint, arcr, sAngle, eAngle);
         //创建直线 需要把点的高度改一下
-        Line startLine = new(new Point3d(arc.StartPoint.X, arc.StartPoint.Y, 0), new Point3d(arc.EndPoint.X, arc.EndPoint.Y, 0));
+        using Line startLine = new(new Point3d(arc.StartPoint.X, arc.StartPoint.Y, 0), new Point3d(arc.EndPoint.X, arc.EndPoint.Y, 0));
         //弧线结束点到下一个向内缩进直线和剩下的直线
         Point3d p1 = new(arc.EndPoint.X, arc.EndPoint.Y, h * 0.3 + startPoint.Z);
         // p1 to p4 form a rectangle in the XZ plane that is hj wide, runs from 0.3h above the base
@@ -205,17 +205,17 @@ public class AddinEntry
         Point3d p2 = new(arc.EndPoint.X + hj, arc.EndPoint.Y, h * 0.3 + startPoint.Z);
         Point3d p3 = new(arc.EndPoint.X, arc.EndPoint.Y, startPoint.Z - h * 0.7);
         Point3d p4 = new(arc.EndPoint.X + hj, arc.EndPoint.Y, startPoint.Z - h * 0.7);
-        Line hjLine = new(p1, p2);
-        Line hjLine2 = new(p2, p4);
-        Line shijiLine = new(p4, p3);
-        Line shijiLine2 = new(p3, p1);
+        using Line hjLine = new(p1, p2);
+        using Line hjLine2 = new(p2, p4);
+        using Line shijiLine = new(p4, p3);
+        using Line shijiLine2 = new(p3, p1);
         //往region添加边
-        DBObjectCollection dbObjs = new()
+        using DBObjectCollection dbObjs = new()
         {
             startLine,
             arc
         };
-        DBObjectCollection dbObjs2 = new()
+        using DBObjectCollection dbObjs2 = new()
         {
             hjLine,
             hjLine2,
@@ -223,8 +223,8 @@ public class AddinEntry
             shijiLine2
         };
         //生成Region对象
-        Region region = Region.CreateFromCurves(dbObjs)[0] as Region;
-        Region region2 = Region.CreateFromCurves(dbObjs2)[0] as Region;
+        using Region region = Region.CreateFromCurves(dbObjs)[0] as Region;
+        using Region region2 = Region.CreateFromCurves(dbObjs2)[0] as Region;
         //获取当前文档和数据库
         Database acCurDb = Application.DocumentManager.MdiActiveDocument.Database;
 

@@ -61,7 +61,8 @@ class AddinInitialize : IExtensionApplication
         // The container has to exist before any command runs, because AddinEntry reads
         // ServiceContainer.Container.
         Ioc = new ServiceContainer();
-        doc.Editor.WriteMessage("\n加载程序中...........\n");
+        // No drawing may be open yet when the add-in loads at startup.
+        doc?.Editor.WriteMessage("\n加载程序中...........\n");
         CreateMenus();
         // The ribbon may not exist yet at load time, so tabs are added when the first ribbon item
         // initialises.
