@@ -26,9 +26,8 @@ namespace SetAutoCADLib.AddinManager.Service
             // Maps the registry version folder name to a display name, one "key,name" pair per
             // line.
             Dictionary<string,string> dict = [];
-            // Relative path, so the file is resolved against the current working directory, not
-            // the program folder.
-            string filePath = "Versions.txt";
+            // Read from the program folder, whatever the current working directory is.
+            string filePath = Path.Combine(AppContext.BaseDirectory, "Versions.txt");
 
             if (!File.Exists(filePath))
             {
@@ -58,10 +57,10 @@ namespace SetAutoCADLib.AddinManager.Service
         /// </summary>
         private string[] Get64Versions()
         {
-            // Here the value names under Hardcopy are taken as version registry paths, while the
-            // 32-bit view below uses subkey names.
-            using var hardCopy = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
-               .OpenSubKey(@"SOFTWARE\Autodesk\Hardcopy");
+            // Here the value names under Hardcopy are taken as version registry paths, as in the
+            // 32-bit view below.
+            using var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using var hardCopy = localMachine.OpenSubKey(@"SOFTWARE\Autodesk\Hardcopy");
             if (hardCopy == null)
             {
                 return [];
@@ -75,13 +74,15 @@ namespace SetAutoCADLib.AddinManager.Service
         /// </summary>
         private string[] Get32Versions()
         {
-            using var hardCopy = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Autodesk\Hardcopy");
+            // Explicitly opens the 32-bit view, so a 64-bit process reads the 32-bit installs.
+            using var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            using var hardCopy = localMachine.OpenSubKey(@"SOFTWARE\Autodesk\Hardcopy");
             if (hardCopy == null)
             {
                 return [];
             }
 
-            return hardCopy.GetSubKeyNames();
+            return hardCopy.GetValueNames();
         }
 
         /// <summary>
@@ -133,10 +134,10 @@ namespace SetAutoCADLib.AddinManager.Service
         {
             try
             {
-                var application = GetApplication(autoCadVersion);
+                using var application = GetApplication(autoCadVersion);
                 // Creates the key, or opens it if present, so a repeat install overwrites the
                 // values.
-                var key = application.CreateSubKey(dirname, true);
+                using var key = application.CreateSubKey(dirname, true);
                 key.SetValue("DESCRIPTION", desc, RegistryValueKind.String);
                 // Values written for the CAD loader: LOADCTRLS 14 and MANAGED 1 are written as
                 // DWORDs.
@@ -165,7 +166,7 @@ namespace SetAutoCADLib.AddinManager.Service
         /// </summary>
         private bool UnInstallRegistry(string dirname, AutoCadVersion autoCadVersion)
         {
-            var application = GetApplication(autoCadVersion);
+            using var application = GetApplication(autoCadVersion);
             var subKey = application.GetSubKeyNames();
             // Only an exact, case-sensitive match on the subkey name is deleted.
             if (subKey.Contains(dirname))
@@ -191,7 +192,7 @@ namespace SetAutoCADLib.AddinManager.Service
         {
             if (autoCadVersion.BitVersion == BitType.bit32)
             {
-                return Registry.LocalMachine;
+                return RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             }
             else
             {
@@ -205,7 +206,7 @@ namespace SetAutoCADLib.AddinManager.Service
         /// </summary>
         private RegistryKey GetApplication(AutoCadVersion autoCadVersion)
         {
-            var localMachine = GetLocalMactineByBitType(autoCadVersion);
+            using var localMachine = GetLocalMactineByBitType(autoCadVersion);
             // Opens writable; returns null when the version has no Applications key, and callers
             // then throw on use.
             var application = localMachine.OpenSubKey($@"SOFTWARE\{autoCadVersion.RegistryPath}\Applications", true);
@@ -218,7 +219,7 @@ namespace SetAutoCADLib.AddinManager.Service
         public List<AddinModel> GetAllAddin(AutoCadVersion autoCadVersion)
         {
             List<AddinModel> addins = new List<AddinModel>();
-            var application = GetApplication(autoCadVersion);
+            using var application = GetApplication(autoCadVersion);
             var subKeys = application.GetSubKeyNames();
             foreach (var key in subKeys)
             {
@@ -232,7 +233,7 @@ namespace SetAutoCADLib.AddinManager.Service
                 addin.Name = key;
                 // The subkey is opened just after being listed; if it disappears in between, this
                 // is null and the next line throws.
-                var subKey = application.OpenSubKey(key);
+                using var subKey = application.OpenSubKey(key);
                 addin.Description = subKey.GetValue("DESCRIPTION")?.ToString();
                 addin.Path = subKey.GetValue("LOADER")?.ToString();
                 addin.Version = autoCadVersion;
