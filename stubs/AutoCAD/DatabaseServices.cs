@@ -91,11 +91,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
         }
 
-        public void Dispose()
+        public void DowngradeOpen()
         {
         }
 
-        public void DowngradeOpen()
+        public void Dispose()
         {
         }
 
@@ -344,13 +344,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId BlockTableId => new(blockTable);
 
-        public void Dispose()
-        {
-        }
-
         public ObjectId CurrentSpaceId { get; }
 
         public TransactionManager TransactionManager { get; } = new();
+
+        public void Dispose()
+        {
+        }
 
         /// <summary>
         /// 把给定实体的副本写入一个新数据库的模型空间
