@@ -22,7 +22,7 @@ class AddinInitialize : IExtensionApplication
     private readonly AcadApplication app;
     private readonly Document doc;
     private readonly string dllpath;
-    private readonly string dllfloder;
+    private readonly string dllFolder;
     private ServiceContainer Ioc;
 
     public AddinInitialize()
@@ -30,7 +30,7 @@ class AddinInitialize : IExtensionApplication
         app = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication as AcadApplication;
         doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
         dllpath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-        dllfloder = Path.GetDirectoryName(dllpath);
+        dllFolder = Path.GetDirectoryName(dllpath);
     }
 
     void IExtensionApplication.Initialize()
@@ -78,7 +78,7 @@ class AddinInitialize : IExtensionApplication
 
     private void CreateMenus()
     {
-        var menus = MenuConvert.GetXmlMenu(Path.Combine(dllfloder, "AcadConfig.xml"));
+        var menus = MenuConvert.GetXmlMenu(Path.Combine(dllFolder, "AcadConfig.xml"));
         MenuConvert.AddMenu(app, menus);
     }
 
@@ -159,7 +159,7 @@ class AddinInitialize : IExtensionApplication
     {
         if (ComponentManager.Ribbon != null)
         {
-            string xmlPath = Path.Combine(dllfloder, "AcadConfig.xml");
+            string xmlPath = Path.Combine(dllFolder, "AcadConfig.xml");
             var RibbonControl = ComponentManager.Ribbon;
             var tabs = RibbonConvert.GetXmlRibbon(xmlPath);
             RibbonExtend.AddTab(RibbonControl, tabs);

@@ -44,7 +44,7 @@ namespace BelviRen.DBService
         }
 
         /// <summary>
-        /// 获取文件RootPaht
+        /// 获取文件RootPath
         /// </summary>
         /// <returns></returns>
         private DbConfig GetConfigRootPath()
@@ -121,11 +121,11 @@ namespace BelviRen.DBService
                 var rootPathConfig = new DbConfig() { Name = "文件保存根目录", Value = filePath };
                 // All cache paths hang off the root, e.g. root C:\Data gives
                 // C:\Data\25V1\AutoCAD\Remote and C:\Data\25V1\AutoCAD\Local.
-                string cachpath = $"{filePath}\\25V1\\AutoCAD";
-                var cacheRootPathConfig = new DbConfig() { Name = "缓存根路径", Value = cachpath };
-                string remoteCachedPath = $"{cachpath}\\Remote";
+                string cachePath = $"{filePath}\\25V1\\AutoCAD";
+                var cacheRootPathConfig = new DbConfig() { Name = "缓存根路径", Value = cachePath };
+                string remoteCachedPath = $"{cachePath}\\Remote";
                 var remoteConfig = new DbConfig() { Name = "远程文件缓存路径", Value = remoteCachedPath };
-                string localCachedPath = $"{cachpath}\\Local";
+                string localCachedPath = $"{cachePath}\\Local";
                 var localConfig = new DbConfig() { Name = "本地缓存路径", Value = localCachedPath };
 
                 var configs = new List<DbConfig>() { rootPathConfig, cacheRootPathConfig, remoteConfig, localConfig };

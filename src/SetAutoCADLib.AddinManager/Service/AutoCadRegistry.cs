@@ -188,7 +188,7 @@ namespace SetAutoCADLib.AddinManager.Service
         /// <summary>
         /// 获取64或32位下的根节点
         /// </summary>
-        private RegistryKey GetLocalMactineByBitType(AutoCadVersion autoCadVersion)
+        private RegistryKey GetLocalMachineByBitType(AutoCadVersion autoCadVersion)
         {
             if (autoCadVersion.BitVersion == BitType.bit32)
             {
@@ -206,7 +206,7 @@ namespace SetAutoCADLib.AddinManager.Service
         /// </summary>
         private RegistryKey GetApplication(AutoCadVersion autoCadVersion)
         {
-            using var localMachine = GetLocalMactineByBitType(autoCadVersion);
+            using var localMachine = GetLocalMachineByBitType(autoCadVersion);
             // Opens writable; returns null when the version has no Applications key, and callers
             // then throw on use.
             var application = localMachine.OpenSubKey($@"SOFTWARE\{autoCadVersion.RegistryPath}\Applications", true);

@@ -66,17 +66,17 @@ namespace SetAutoCADLib.MenuManager.Convert
                 myMenu.InsertInMenuBar(app.MenuBar.Count);
         }
 
-        private static void AddMenuItem(IEnumerable<Model.MenuItem> items, AcadPopupMenu myMenu, int totolMenuCount)
+        private static void AddMenuItem(IEnumerable<Model.MenuItem> items, AcadPopupMenu myMenu, int menuIndex)
         {
             foreach (var m in items)
             {
                 // Leaf or submenu is decided by child count, not by element name, so an empty Menu
                 // element becomes a plain item.
                 if (m.Items.Count() == 0)
-                    myMenu.AddMenuItem(totolMenuCount++, m.Name, m.Command + " ");
+                    myMenu.AddMenuItem(menuIndex++, m.Name, m.Command + " ");
                 else
                 {
-                    AcadPopupMenu submenu = myMenu.AddSubMenu(totolMenuCount++, m.Name);
+                    AcadPopupMenu submenu = myMenu.AddSubMenu(menuIndex++, m.Name);
 
                     // Submenu items start at the submenu's own count.
                     AddMenuItem(m.Items, submenu, submenu.Count);

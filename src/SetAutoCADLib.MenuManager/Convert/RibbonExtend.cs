@@ -21,7 +21,7 @@ namespace SetAutoCADLib.MenuManager.Convert
         /// </summary>
         public static BitmapImage NopicImage = new BitmapImage(new Uri(ResourcePath + "noPic.png"));
         public static string dllpath = Assembly.GetExecutingAssembly().Location;
-        public static string dllfloder = Path.GetDirectoryName(dllpath);
+        public static string dllFolder = Path.GetDirectoryName(dllpath);
 
         /// <summary>
         /// A tab is skipped when an existing RibbonTab.Name equals the model's Name.
