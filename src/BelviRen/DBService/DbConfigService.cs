@@ -146,7 +146,7 @@ namespace BelviRen.DBService
                 SystemConfig.LocalCacheDir = localCachedPath;
 
                 // Writes all four path rows in one upsert, keyed by name.
-                return UpdateOrInsertDrawing(configs);
+                return UpdateOrInsertConfig(configs);
             }
         }
 
@@ -168,7 +168,7 @@ namespace BelviRen.DBService
         /// </summary>
         /// <param name="configs"></param>
         /// <returns></returns>
-        public bool UpdateOrInsertDrawing(List<DbConfig> configs)
+        public bool UpdateOrInsertConfig(List<DbConfig> configs)
         {
             lock (dbLock)
             {
