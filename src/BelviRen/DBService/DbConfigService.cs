@@ -37,8 +37,8 @@ namespace BelviRen.DBService
             }
             else
             {
-                SystemConfig.RemoteCacheDir = GetConfigValueByName("远程文件缓存路径");
-                SystemConfig.LocalCacheDir = GetConfigValueByName("本地缓存路径");
+                SystemConfig.RemoteCacheDir = GetConfigValueByName(ConfigParams.REMOTE_CACHE_PATH);
+                SystemConfig.LocalCacheDir = GetConfigValueByName(ConfigParams.LOCAL_CACHE_PATH);
             }
 
         }
@@ -51,7 +51,7 @@ namespace BelviRen.DBService
         {
             lock (dbLock)
             {
-                return db.Queryable<DbConfig>().First(e => e.Name == "文件保存根目录");
+                return db.Queryable<DbConfig>().First(e => e.Name == ConfigParams.SAVE_ROOT_PATH);
             }
         }
 
@@ -76,7 +76,7 @@ namespace BelviRen.DBService
             {
 
                 // Null when nobody has logged in or after logout deleted the row.
-                var r = db.Queryable<DbConfig>().First(e=>e.Name== "用户登录信息");
+                var r = db.Queryable<DbConfig>().First(e=>e.Name== ConfigParams.USER_LOGIN_INFO);
                 return r?.Value;
             }
         }
@@ -90,7 +90,7 @@ namespace BelviRen.DBService
         {
             lock (dbLock)
             {
-                var config = new DbConfig() { Name = "用户登录信息", Value = userInfo };
+                var config = new DbConfig() { Name = ConfigParams.USER_LOGIN_INFO, Value = userInfo };
                 return UpdateOrInsertConfig(config);
             }
         }
@@ -103,7 +103,7 @@ namespace BelviRen.DBService
         {
             lock (dbLock)
             {
-               return DeleteConfig("用户登录信息");
+               return DeleteConfig(ConfigParams.USER_LOGIN_INFO);
             }
         }
 
@@ -118,15 +118,15 @@ namespace BelviRen.DBService
         {
             lock (dbLock)
             {
-                var rootPathConfig = new DbConfig() { Name = "文件保存根目录", Value = filePath };
+                var rootPathConfig = new DbConfig() { Name = ConfigParams.SAVE_ROOT_PATH, Value = filePath };
                 // All cache paths hang off the root, e.g. root C:\Data gives
                 // C:\Data\25V1\AutoCAD\Remote and C:\Data\25V1\AutoCAD\Local.
                 string cachePath = $"{filePath}\\25V1\\AutoCAD";
-                var cacheRootPathConfig = new DbConfig() { Name = "缓存根路径", Value = cachePath };
+                var cacheRootPathConfig = new DbConfig() { Name = ConfigParams.CACHE_ROOT_PATH, Value = cachePath };
                 string remoteCachedPath = $"{cachePath}\\Remote";
-                var remoteConfig = new DbConfig() { Name = "远程文件缓存路径", Value = remoteCachedPath };
+                var remoteConfig = new DbConfig() { Name = ConfigParams.REMOTE_CACHE_PATH, Value = remoteCachedPath };
                 string localCachedPath = $"{cachePath}\\Local";
-                var localConfig = new DbConfig() { Name = "本地缓存路径", Value = localCachedPath };
+                var localConfig = new DbConfig() { Name = ConfigParams.LOCAL_CACHE_PATH, Value = localCachedPath };
 
                 var configs = new List<DbConfig>() { rootPathConfig, cacheRootPathConfig, remoteConfig, localConfig };
 
