@@ -297,10 +297,10 @@ namespace BelviRen.CadService
             using (Transaction trans = db.TransactionManager.StartTransaction())
             {
                 var bt = trans.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                var dbr1 = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+                var modelSpace = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
 
                 ObjectIdCollection Ids = new ObjectIdCollection();
-                foreach (ObjectId id in dbr1)
+                foreach (ObjectId id in modelSpace)
                 {
                     Ids.Add(id);
                 }
@@ -320,10 +320,10 @@ namespace BelviRen.CadService
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     var bt = trans.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    var dbr1 = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+                    var modelSpace = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
 
                     ObjectIdCollection Ids = new ObjectIdCollection();
-                    foreach (ObjectId id in dbr1)
+                    foreach (ObjectId id in modelSpace)
                     {
                         Ids.Add(id);
                     }
@@ -350,13 +350,12 @@ namespace BelviRen.CadService
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     BlockTable bt = trans.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    var dbr1 = trans.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                    var currentSpace = trans.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
 
                     BlockTableRecord recBlk = new BlockTableRecord();
 
                     foreach (ObjectId id in ids)
                     {
-                        string type = id.ObjectClass.DxfName;
                         Entity entity = trans.GetObject(id, OpenMode.ForWrite) as Entity;
                         BlockReference refblock = entity as BlockReference;
                         // Block references are replaced by their exploded contents, so the new
@@ -369,8 +368,8 @@ namespace BelviRen.CadService
                                 // Clones of the exploded entities are appended instead of the
                                 // entities themselves, because the exploded objects are not
                                 // database-resident and are not added to any transaction here.
-                                var entity1 = item.Clone() as Entity;
-                                recBlk.AppendEntity(entity1);
+                                var clone = item.Clone() as Entity;
+                                recBlk.AppendEntity(clone);
                                 item.Dispose();
                             }
                         }
@@ -406,11 +405,11 @@ namespace BelviRen.CadService
             refblock.Explode(objects);
             foreach (var item in objects)
             {
-                BlockReference refblock1 = item as BlockReference;
-                if (refblock1 != null)
+                BlockReference nestedBlock = item as BlockReference;
+                if (nestedBlock != null)
                 {
-                    entities.AddRange(GetBlockEntity(refblock1));
-                    refblock1.Dispose();
+                    entities.AddRange(GetBlockEntity(nestedBlock));
+                    nestedBlock.Dispose();
                 }
                 else
                 {

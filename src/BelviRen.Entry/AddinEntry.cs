@@ -237,15 +237,15 @@ public class AddinEntry
             // The first region is extruded h1 high with a taper angle of zero, which gives
             // straight walls.
             solid3d1.Extrude(region, h1, 0);//拉伸高度以及拉伸角度
-            Solid3d _solid3d1 = new Solid3d();
+            Solid3d solid3d2 = new Solid3d();
             // The second profile is extruded by the chord length between the arc's end points.
-            _solid3d1.Extrude(region2, startLine.Length, 0);//拉伸高度以及拉伸角度
+            solid3d2.Extrude(region2, startLine.Length, 0);//拉伸高度以及拉伸角度
             //添加到当前空间
             ms.AppendEntity(solid3d1);
             acTrans.AddNewlyCreatedDBObject(solid3d1, true);
 
-            ms.AppendEntity(_solid3d1);
-            acTrans.AddNewlyCreatedDBObject(_solid3d1, true);
+            ms.AppendEntity(solid3d2);
+            acTrans.AddNewlyCreatedDBObject(solid3d2, true);
             // Without Commit the transaction is aborted when it is disposed, and both solids are
             // discarded.
             acTrans.Commit();
