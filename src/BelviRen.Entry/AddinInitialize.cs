@@ -160,9 +160,8 @@ class AddinInitialize : IExtensionApplication
         if (ComponentManager.Ribbon != null)
         {
             string xmlPath = Path.Combine(dllFolder, "AcadConfig.xml");
-            var RibbonControl = ComponentManager.Ribbon;
             var tabs = RibbonConvert.GetXmlRibbon(xmlPath);
-            RibbonExtend.AddTab(RibbonControl, tabs);
+            RibbonExtend.AddTab(ComponentManager.Ribbon, tabs);
         }
     }
     public void Terminate()

@@ -194,8 +194,7 @@ namespace BelviRen.DBService
             {
                 // Convert.ToInt32 throws on non-numeric text and returns 0 for null, which then
                 // matches job 0.
-                var _jobId = Convert.ToInt32(jobId);
-                return GetDrawingsByJobId(_jobId);
+                return GetDrawingsByJobId(Convert.ToInt32(jobId));
             }
 
 
@@ -207,8 +206,7 @@ namespace BelviRen.DBService
         {
             lock (dbLock)
             {
-                var r = db.Queryable<DbDrawing>().First(e => e.Id == guid);
-                return r;
+                return db.Queryable<DbDrawing>().First(e => e.Id == guid);
             }
 
 

@@ -209,8 +209,7 @@ namespace SetAutoCADLib.AddinManager.Service
             using var localMachine = GetLocalMachineByBitType(autoCadVersion);
             // Opens writable; returns null when the version has no Applications key, and callers
             // then throw on use.
-            var application = localMachine.OpenSubKey($@"SOFTWARE\{autoCadVersion.RegistryPath}\Applications", true);
-            return application;
+            return localMachine.OpenSubKey($@"SOFTWARE\{autoCadVersion.RegistryPath}\Applications", true);
         }
 
         /// <summary>
