@@ -6,7 +6,7 @@ namespace SetAutoCADLib.AddinManager.Model
     public enum BitType
     { 
         /// <summary>
-        /// Never assigned by the shown code; a version left at this value is treated as 64-bit when
+        /// Never assigned by this program; a version left at this value is treated as 64-bit when
         /// the registry is opened.
         /// </summary>
         unknow = 0,
