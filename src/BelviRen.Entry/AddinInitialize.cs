@@ -45,8 +45,8 @@ class AddinInitialize : IExtensionApplication
         {
             try
             {
-                System.Windows.Application app = new();
-                app.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
+                System.Windows.Application application = new();
+                application.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
             }
             catch (Autodesk.AutoCAD.Runtime.Exception autoCADEx)
             {

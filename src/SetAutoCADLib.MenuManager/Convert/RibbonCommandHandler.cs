@@ -24,13 +24,13 @@ namespace SetAutoCADLib.MenuManager.Convert
         /// </summary>
         public void Execute(object parameter)
         {
-            RibbonButton rc = parameter as RibbonButton;
-            if (rc == null || rc.CommandParameter == null)
+            RibbonButton button = parameter as RibbonButton;
+            if (button == null || button.CommandParameter == null)
                 return;
 
        
             // The appended space ends the command line like Enter.
-            Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.SendStringToExecute(rc.CommandParameter.ToString()+" ", true, false, true);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.SendStringToExecute(button.CommandParameter.ToString()+" ", true, false, true);
 
         }
 
